@@ -1,0 +1,361 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
+
+namespace GpsLogger
+{
+    public partial class MapBrowser : Form
+	{
+        private System.Windows.Forms.Timer timer1;
+        public System.Collections.ArrayList m_ary_ListPicsOfGPSGoogleMap;
+        public uint webBrowserWidth;
+        public uint webBrowserHeigh;
+        public uint photoRatio;
+        public uint photoWidth;
+        public uint photoHeight;
+        public uint m_nResizeCount;
+        public uint m_nPrevResizeCount;
+        public int m_CurPicCNum;
+        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button button4;
+        private System.Windows.Forms.TextBox textBox3;
+        public uint m_nTimerOfCheckResize;
+        private System.Drawing.Point webBrwserLocation;
+        private System.Drawing.Bitmap bmpScreenshot;
+        private System.Drawing.Graphics gfxScreenshot;
+        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.SaveFileDialog saveFileDialog1;
+        private System.Windows.Forms.GroupBox groupBox1;
+        private System.Windows.Forms.Label label1;
+        public string m_strGoogleMapFileUrl;
+        private System.Windows.Forms.WebBrowser webBrowser1;
+        private System.ComponentModel.IContainer components;
+
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+		{
+			try
+			{
+				if (e)
+				{
+                    this.DisposeComponents();
+				}
+			}
+			finally
+			{
+                base.Dispose(e);
+			}
+		}
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MapBrowser));
+            this.webBrowser1 = new System.Windows.Forms.WebBrowser();
+            this.button1 = new System.Windows.Forms.Button();
+            this.saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
+            this.groupBox1 = new System.Windows.Forms.GroupBox();
+            this.textBox3 = new System.Windows.Forms.TextBox();
+            this.button4 = new System.Windows.Forms.Button();
+            this.button3 = new System.Windows.Forms.Button();
+            this.label1 = new System.Windows.Forms.Label();
+            this.timer1 = new System.Windows.Forms.Timer(this.components);
+            this.groupBox1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // webBrowser1
+            // 
+            this.webBrowser1.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.webBrowser1.Location = new System.Drawing.Point(0, 70);
+            this.webBrowser1.MinimumSize = new System.Drawing.Size(20, 20);
+            this.webBrowser1.Name = "webBrowser1";
+            this.webBrowser1.Size = new System.Drawing.Size(681, 520);
+            this.webBrowser1.TabIndex = 0;
+            this.webBrowser1.LocationChanged += new System.EventHandler(this.webBrowser1_LocationChanged);
+            // 
+            // button1
+            // 
+            this.button1.Location = new System.Drawing.Point(14, 18);
+            this.button1.Name = "button1";
+            this.button1.Size = new System.Drawing.Size(95, 32);
+            this.button1.TabIndex = 1;
+            this.button1.Text = "Catch Map";
+            this.button1.UseVisualStyleBackColor = true;
+            this.button1.Click += new System.EventHandler(this.button1_Click);
+            // 
+            // saveFileDialog1
+            // 
+            this.saveFileDialog1.DefaultExt = "jpg";
+            this.saveFileDialog1.Filter = "jpg files (*.jpg)|*.jpg";
+            // 
+            // groupBox1
+            // 
+            this.groupBox1.Controls.Add(this.textBox3);
+            this.groupBox1.Controls.Add(this.button4);
+            this.groupBox1.Controls.Add(this.button3);
+            this.groupBox1.Controls.Add(this.label1);
+            this.groupBox1.Location = new System.Drawing.Point(125, 4);
+            this.groupBox1.Name = "groupBox1";
+            this.groupBox1.Size = new System.Drawing.Size(216, 62);
+            this.groupBox1.TabIndex = 2;
+            this.groupBox1.TabStop = false;
+            this.groupBox1.Text = "Google Maps Display Setting";
+            // 
+            // textBox3
+            // 
+            this.textBox3.Enabled = false;
+            this.textBox3.Location = new System.Drawing.Point(136, 25);
+            this.textBox3.Name = "textBox3";
+            this.textBox3.Size = new System.Drawing.Size(32, 22);
+            this.textBox3.TabIndex = 11;
+            this.textBox3.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
+            // 
+            // button4
+            // 
+            this.button4.Image = ((System.Drawing.Image)(resources.GetObject("button4.Image")));
+            this.button4.Location = new System.Drawing.Point(174, 18);
+            this.button4.Name = "button4";
+            this.button4.Size = new System.Drawing.Size(36, 36);
+            this.button4.TabIndex = 10;
+            this.button4.UseVisualStyleBackColor = true;
+            this.button4.Click += new System.EventHandler(this.button4_Click);
+            // 
+            // button3
+            // 
+            this.button3.Image = ((System.Drawing.Image)(resources.GetObject("button3.Image")));
+            this.button3.Location = new System.Drawing.Point(94, 18);
+            this.button3.Name = "button3";
+            this.button3.Size = new System.Drawing.Size(36, 36);
+            this.button3.TabIndex = 9;
+            this.button3.UseVisualStyleBackColor = true;
+            this.button3.Click += new System.EventHandler(this.button3_Click);
+            // 
+            // label1
+            // 
+            this.label1.AutoSize = true;
+            this.label1.Location = new System.Drawing.Point(11, 18);
+            this.label1.Name = "label1";
+            this.label1.Size = new System.Drawing.Size(76, 12);
+            this.label1.TabIndex = 0;
+            this.label1.Text = "Photo ReSize : ";
+            // 
+            // timer1
+            // 
+            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+            // 
+            // MapBrowser
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(681, 590);
+            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.button1);
+            this.Controls.Add(this.webBrowser1);
+            this.MinimumSize = new System.Drawing.Size(369, 384);
+            this.Name = "MapBrowser";
+            this.Text = "MapBrowser";
+            this.Resize += new System.EventHandler(this.MapBrowser_Resize);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MapBrowser_FormClosing);
+            this.Load += new System.EventHandler(this.MapBrowser_Load);
+            this.groupBox1.ResumeLayout(false);
+            this.groupBox1.PerformLayout();
+            this.ResumeLayout(false);
+        }
+
+		private void MapBrowser_Load(object value0, System.EventArgs value1)
+		{
+			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
+
+            this.webBrowser1.Navigate(uri);
+			System.Drawing.Point point = this.webBrowser1.Location;
+			this.webBrwserLocation = point;
+
+			int tmpptR = (int)this.photoRatio - 2;
+			this.textBox3.Text = tmpptR.ToString();
+
+			this.m_nResizeCount = 0u;
+			this.m_nPrevResizeCount = 0u;
+			this.m_nTimerOfCheckResize = 0u;
+		}
+
+        // ---------------------- GoogleMAP_Nav ----------------------
+
+		public void GoogleMAP_Nav(string strGoogleMapInputFileUrl)
+		{
+			System.Uri uri = new System.Uri(strGoogleMapInputFileUrl);
+            this.webBrowser1.Navigate(uri);
+		}
+
+		private void button1_Click(object value0, System.EventArgs value1)
+		{
+			if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
+			{
+				string fileName = this.saveFileDialog1.FileName;
+				if (fileName != "")
+				{
+                    System.Windows.Forms.Application.DoEvents();
+					Bitmap bitmap = new Bitmap(this.webBrowser1.Width - 41, this.webBrowser1.Height - 40, PixelFormat.Format32bppArgb);
+                    this.bmpScreenshot = bitmap;
+                    this.gfxScreenshot = Graphics.FromImage(bitmap);
+                    Rectangle obj = new Rectangle(12, 17, this.webBrowser1.Width - 41, this.webBrowser1.Height - 40);
+
+                    Rectangle source_rect = this.webBrowser1.RectangleToScreen(obj);
+					Size size = source_rect.Size;
+                    this.gfxScreenshot.CopyFromScreen(source_rect.X, source_rect.Y, 0, 0, size, CopyPixelOperation.SourceCopy);
+					this.bmpScreenshot.Save(fileName, ImageFormat.Jpeg);
+				}
+			}
+        }
+
+		private void MapBrowser_Resize(object value0, System.EventArgs value1)
+		{
+            System.Drawing.Point webBrowser1_Location = webBrowser1.Location;
+			Point webBrwserLocation;
+			int andiffY, heightX;
+			webBrwserLocation = this.webBrwserLocation;
+			andiffY = webBrowser1_Location.Y - webBrwserLocation.Y;
+			heightX = this.webBrowser1.Height + andiffY;
+			this.webBrowser1.Location = this.webBrwserLocation;
+			this.webBrowser1.Height = heightX;
+
+            this.webBrowserWidth = (uint)(webBrowser1.Width - 41);
+            this.webBrowserHeigh = (uint)(webBrowser1.Height - 40);
+            if (this.m_nResizeCount == 0u)
+			{
+                timer1.Enabled = true;
+			}
+            m_nResizeCount = m_nResizeCount + 1u;
+		}
+
+        private void webBrowser1_LocationChanged(object value0, System.EventArgs value1)
+		{
+		}
+
+		private void button2_Click(object value0, System.EventArgs value1)
+		{
+			this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
+			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
+            this.webBrowser1.Navigate(uri);
+		}
+
+		private void MapBrowser_FormClosing(object value0, System.Windows.Forms.FormClosingEventArgs value1)
+		{
+            this.timer1.Enabled = false;
+			ArrayList gpsgoogleMapBitmaps = this.m_ary_ListPicsOfGPSGoogleMap;
+			if (gpsgoogleMapBitmaps != null)
+			{
+				if (gpsgoogleMapBitmaps.Count > 0)
+				{
+					do
+					{
+						((this.m_ary_ListPicsOfGPSGoogleMap[0] as GoogleMapPicsItem)).Dispose();
+						this.m_ary_ListPicsOfGPSGoogleMap.RemoveAt(0);
+					}
+					while (this.m_ary_ListPicsOfGPSGoogleMap.Count > 0);
+				}
+			}
+		}
+
+		private void timer1_Tick(object value0, System.EventArgs value1)
+		{
+			uint mResizeCount = this.m_nResizeCount;
+			if (mResizeCount > 0u)
+			{
+				if (this.m_nPrevResizeCount != mResizeCount)
+				{
+					this.m_nPrevResizeCount = mResizeCount;
+					this.m_nTimerOfCheckResize = 0u;
+				}
+				else
+				{
+					uint tResizeCount = this.m_nTimerOfCheckResize + 1u;
+                    this.m_nTimerOfCheckResize = tResizeCount;
+					if (tResizeCount > 8u)
+					{
+                        this.m_nResizeCount = 0u;
+                        this.m_nPrevResizeCount = 0u;
+                        this.m_nTimerOfCheckResize = 0u;
+                        timer1.Enabled = false;
+						string text = webBrowser1.Document.InvokeScript("myGetPicNum").ToString();
+                        this.m_CurPicCNum = Convert.ToInt32(text);
+						this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
+						System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
+
+                        webBrowser1.Navigate(uri);
+					}
+				}
+			}
+		}
+
+		// ---------------- button4  ------------------------------------------
+
+		private void button4_Click(object value0, System.EventArgs value1)
+		{
+            if (this.photoRatio == 0u)
+			{
+                this.button3.Enabled = true;
+			}
+            uint pptr = this.photoRatio + 1u;
+            this.photoRatio = pptr;
+            if (pptr >= 4u)
+			{
+                this.button4.Enabled = false;
+			}
+            int tmpptR = (int)this.photoRatio - 2;
+            this.textBox3.Text = tmpptR.ToString();
+			string text = webBrowser1.Document.InvokeScript("myGetPicNum").ToString();
+            this.m_CurPicCNum = Convert.ToInt32(text);
+			this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
+			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
+            this.webBrowser1.Navigate(uri);
+		}
+
+		private void button3_Click(object value0, System.EventArgs value1)
+		{
+            if (this.photoRatio == 4u)
+			{
+                this.button4.Enabled = true;
+			}
+            uint pptr = this.photoRatio - 1u;
+            this.photoRatio = pptr;
+            if (pptr <= 0u)
+			{
+                this.button3.Enabled = false;
+			}
+            int tmpptR = (int)this.photoRatio - 2;
+            this.textBox3.Text = tmpptR.ToString();
+            string text = webBrowser1.Document.InvokeScript("myGetPicNum").ToString();
+            this.m_CurPicCNum = Convert.ToInt32(text);
+			this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
+			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
+            this.webBrowser1.Navigate(uri);
+        }
+
+		private void DisposeComponents()
+		{
+			System.ComponentModel.IContainer container = this.components;
+			if (container != null)
+			{
+				container.Dispose();
+			}
+		}
+
+		public MapBrowser()   // Constructor function
+		{
+            this.InitializeComponent();
+			this.webBrowserWidth = (uint)(this.webBrowser1.Width - 41);
+			this.webBrowserHeigh = (uint)(this.webBrowser1.Height - 40);
+            this.photoRatio = 2u;
+			this.photoWidth = 400u;
+			this.photoHeight = 300u;
+            this.m_nResizeCount = 0u;
+            this.m_nPrevResizeCount = 0u;
+			this.m_nTimerOfCheckResize = 0u;
+			this.m_CurPicCNum = -1;   // for Javascript
+		}
+	}
+}

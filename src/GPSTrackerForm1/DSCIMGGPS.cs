@@ -86,6 +86,83 @@ class DSCIMGGPS : IDisposable
         GC.SuppressFinalize(this);
     }
 
+    // Language : 0 : English, otherwise Chinese
+    public bool LoadDSCIMG(string strFileName, int SelectLanguage)
+    {
+        m_strDSCIMGFIlename = strFileName;
+        m_SelectLanguage = SelectLanguage;
+        Image tmpImage;
+        try
+        {
+            tmpImage = Image.FromFile(strFileName);
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+        try
+        {
+            int[] propIds = tmpImage.PropertyIdList;
+            if (Array.IndexOf(propIds, 36867) >= 0)     // DateTimeOriginal "yyyy:MM:dd HH:mm:ss"
+            {
+                string strDateTime = System.Text.Encoding.ASCII.GetString(tmpImage.GetPropertyItem(36867).Value).TrimEnd('\0');
+                if (DateTime.TryParseExact(strDateTime, "yyyy':'MM':'dd HH':'mm':'ss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out m_ExifOrgDateTime))
+                {
+                    m_strExifOrgDateTime = strDateTime;
+                    m_strExifOrgDateTimeTrans = m_ExifOrgDateTime.ToString("yyyy'/'MM'/'dd HH':'mm':'ss", DateTimeFormatInfo.InvariantInfo);
+                }
+            }
+            m_bhasGPSTag = (Array.IndexOf(propIds, 1) >= 0) && (Array.IndexOf(propIds, 2) >= 0) && (Array.IndexOf(propIds, 3) >= 0) && (Array.IndexOf(propIds, 4) >= 0);
+            if (m_bhasGPSTag)
+            {
+                if (Array.IndexOf(propIds, 0) >= 0)
+                {
+                    byte[] bVersion = tmpImage.GetPropertyItem(0).Value;
+                    m_strExifGpsVersion = bVersion[0] + "." + bVersion[1] + "." + bVersion[2] + "." + bVersion[3];
+                }
+                m_strExifNorSLatitude = System.Text.Encoding.ASCII.GetString(tmpImage.GetPropertyItem(1).Value, 0, 1);
+                m_strExifEorWLongitude = System.Text.Encoding.ASCII.GetString(tmpImage.GetPropertyItem(3).Value, 0, 1);
+                m_strExifGpsLatitude = ReadExifGPSPosition(tmpImage.GetPropertyItem(2).Value, m_strExifNorSLatitude, out m_ulExifGPS_Degree_Latitude,
+                    out m_ulExifGPS_Min_Latitude, out m_ulExifGPS_Sec_Latitude, out m_ulExifGPS_Sec_Latitude_Ratio, out m_dwExifGPS_Latitude);
+                m_strExifGpsLongitude = ReadExifGPSPosition(tmpImage.GetPropertyItem(4).Value, m_strExifEorWLongitude, out m_ulExifGPS_Degree_Longitude,
+                    out m_ulExifGPS_Min_Longitude, out m_ulExifGPS_Sec_Longitude, out m_ulExifGPS_Sec_Longitude_Ratio, out m_dwExifGPS_Longitude);
+            }
+        }
+        finally
+        {
+            ((IDisposable)tmpImage).Dispose();
+        }
+        return true;
+    }
+
+    // Three little-endian rationals (degree, minute, second); returns the position as text, as get_strRMCLatitude/Longitude write it.
+    private string ReadExifGPSPosition(byte[] bmem, string strRef, out int nDegree, out uint ulMin, out uint ulSec, out uint ulSecRatio, out double dwPosition)
+    {
+        uint[] ulRational = new uint[6];
+        for (int c0 = 0; c0 < 6; c0++)
+        {
+            ulRational[c0] = BitConverter.ToUInt32(bmem, c0 * 4);
+        }
+        uint ulDegree = ulRational[0] / ulRational[1];
+        ulMin = ulRational[2] / ulRational[3];
+        ulSec = ulRational[4];
+        ulSecRatio = ulRational[5];
+        double dwSec = (double)ulSec / ulSecRatio;
+        dwPosition = (double)ulRational[0] / ulRational[1] + (double)ulRational[2] / ulRational[3] / 60.0 + dwSec / 3600.0;
+        nDegree = (int)ulDegree;
+        // Degree : +  N / E     -  S / W
+        if ((strRef == "S") || (strRef == "W"))
+        {
+            nDegree = -nDegree;
+            dwPosition = -dwPosition;
+        }
+        if (m_SelectLanguage == 0)
+        {
+            return strRef + " " + Convert.ToString(ulDegree) + " deg. " + Convert.ToString(ulMin) + " min. " + Convert.ToString(dwSec) + " sec. ";
+        }
+        return "北南東西".Substring("NSEW".IndexOf(strRef), 1) + " " + Convert.ToString(ulDegree) + "度 " + Convert.ToString(ulMin) + "分 " + Convert.ToString(dwSec) + "秒 ";
+    }
+
     public string get_DSCIMGfilename()
     {
         return m_strDSCIMGFIlename;

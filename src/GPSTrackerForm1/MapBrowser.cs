@@ -190,6 +190,43 @@ namespace GpsLogger
             this.webBrowser1.Navigate(uri);
 		}
 
+        // ---------------------- CreateGoogleMapFileFromList ----------------------
+        // Writes the Google Maps page: a marker per photo; myGetPicNum() gives the photo opened last (m_CurPicCNum at start).
+
+		public void CreateGoogleMapFileFromList(string strGoogleMapFileUrl)
+		{
+			uint picWidth = this.photoWidth * (this.photoRatio + 2u) / 4u;
+			uint picHeight = this.photoHeight * (this.photoRatio + 2u) / 4u;
+			System.Text.StringBuilder html = new System.Text.StringBuilder();
+			html.AppendLine("<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\">");
+			html.AppendLine("<script type=\"text/javascript\" src=\"https://maps.googleapis.com/maps/api/js\"></script>");
+			html.AppendLine("<script type=\"text/javascript\">");
+			html.AppendLine("var picNum = " + this.m_CurPicCNum + ";\nvar pics = [");
+			if (this.m_ary_ListPicsOfGPSGoogleMap != null)
+			{
+				foreach (GoogleMapPicsItem picsItem in this.m_ary_ListPicsOfGPSGoogleMap)
+				{
+					html.AppendLine("  [" + picsItem.m_strExifGPS_dwLatitude + ", " + picsItem.m_strExifGPS_dwLongitude + ", \"" + new System.Uri(picsItem.m_strDSCIMGFIlename).AbsoluteUri + "\"],");
+				}
+			}
+			html.AppendLine("];\nfunction myGetPicNum() { return picNum; }");
+			html.AppendLine("function initialize() {");
+			html.AppendLine("  var map = new google.maps.Map(document.getElementById(\"map\"), { center: new google.maps.LatLng(0, 0), zoom: 2 });");
+			html.AppendLine("  var bounds = new google.maps.LatLngBounds(), infoWindow = new google.maps.InfoWindow(), markers = [];");
+			html.AppendLine("  function openPic(n) {\n    picNum = n;");
+			html.AppendLine("    infoWindow.setContent('<img src=\"' + pics[n][2] + '\" width=\"" + picWidth + "\" height=\"" + picHeight + "\">');");
+			html.AppendLine("    infoWindow.open(map, markers[n]);\n  }");
+			html.AppendLine("  for (var i = 0; i < pics.length; i++) {");
+			html.AppendLine("    markers.push(new google.maps.Marker({ position: new google.maps.LatLng(pics[i][0], pics[i][1]), map: map }));");
+			html.AppendLine("    bounds.extend(markers[i].getPosition());");
+			html.AppendLine("    google.maps.event.addListener(markers[i], \"click\", (function (n) { return function () { openPic(n); }; })(i));\n  }");
+			html.AppendLine("  if (pics.length > 0) { map.fitBounds(bounds); }");
+			html.AppendLine("  if (picNum >= 0 && picNum < pics.length) { openPic(picNum); }\n}\n</script></head>");
+			html.AppendLine("<body onload=\"initialize()\">");
+			html.AppendLine("<div id=\"map\" style=\"width:" + this.webBrowserWidth + "px; height:" + this.webBrowserHeigh + "px\"></div>\n</body></html>");
+			System.IO.File.WriteAllText(strGoogleMapFileUrl, html.ToString(), System.Text.Encoding.UTF8);
+		}
+
 		private void button1_Click(object value0, System.EventArgs value1)
 		{
 			if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)

@@ -203,7 +203,7 @@ class DSCIMGGPS : IDisposable
         {
             tLatitude = -tLatitude;
         }
-        return Convert.ToString(tLatitude);
+        return Convert.ToString(tLatitude, CultureInfo.InvariantCulture);
     }
     public string get_ExifGpsLongitude()
     {
@@ -225,7 +225,7 @@ class DSCIMGGPS : IDisposable
         {
             tLongitude = -tLongitude;
         }
-        return Convert.ToString(tLongitude);
+        return Convert.ToString(tLongitude, CultureInfo.InvariantCulture);
     }
     /// Real time field of GPSMap : BEGIN
     public DateTime get_MatchRMCDateTime()
@@ -305,7 +305,7 @@ class DSCIMGGPS : IDisposable
         {
             dwRMCLatitude = -dwRMCLatitude;
         }
-        return Convert.ToString(dwRMCLatitude);
+        return Convert.ToString(dwRMCLatitude, CultureInfo.InvariantCulture);
     }
     public string get_strRMCLongitude()
     {
@@ -368,7 +368,7 @@ class DSCIMGGPS : IDisposable
         {
             dwRMCLongitude = -dwRMCLongitude;
         }
-        return Convert.ToString(dwRMCLongitude);
+        return Convert.ToString(dwRMCLongitude, CultureInfo.InvariantCulture);
     }
     /// Real time field of GPSMap : END
     public bool SaveAs(string strFileName)
@@ -386,10 +386,10 @@ class DSCIMGGPS : IDisposable
             propItem.Id = 0;
             propItem.Len = 4;
             propItem.Type = 1;
-            bmem[0] = 0;  // GPSVersion as 2.2.0.0
-            bmem[1] = 0;
-            bmem[2] = 2;
-            bmem[3] = 2;
+            bmem[0] = 2;  // GPSVersion as 2.2.0.0
+            bmem[1] = 2;
+            bmem[2] = 0;
+            bmem[3] = 0;
             propItem.Value = bmem;
             m_imgSourceImage.SetPropertyItem(propItem);
 

@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using System.Drawing.Imaging;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Globalization;
 
 class DSCIMGGPS : IDisposable
@@ -65,10 +63,10 @@ class DSCIMGGPS : IDisposable
     // Note: your class can override the Dispose that can be
     // called to clean up resources and 
     // avoid waiting for the garbage collector to call the destructor. 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected virtual void Dispose(bool disposing)
     {
         // If disposing equals true, dispose of all owned managed resources.
-        if (e)
+        if (disposing)
         {
             ReleaseImages();
         }

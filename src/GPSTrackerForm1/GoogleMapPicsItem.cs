@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Runtime.InteropServices;
 
 class GoogleMapPicsItem : IDisposable
 {
@@ -16,7 +14,7 @@ class GoogleMapPicsItem : IDisposable
     // Note: your class can override the Dispose that can be
     // called to clean up resources and 
     // avoid waiting for the garbage collector to call the destructor. 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected virtual void Dispose(bool disposing)
     {
     }
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
-using System.ComponentModel;
 using System.Drawing;
-using System.Threading;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
-using System.Runtime.InteropServices;
 
 namespace GpsLogger
 {
@@ -36,18 +33,18 @@ namespace GpsLogger
         private System.Windows.Forms.WebBrowser webBrowser1;
         private System.ComponentModel.IContainer components;
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+		protected override void Dispose(bool disposing)
 		{
 			try
 			{
-				if (e)
+				if (disposing)
 				{
                     this.DisposeComponents();
 				}
 			}
 			finally
 			{
-                base.Dispose(e);
+                base.Dispose(disposing);
 			}
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Runtime.InteropServices;
 
 class NMEALogFileItem : IDisposable
 {
@@ -111,10 +110,10 @@ class NMEALogFileItem : IDisposable
     // Note: your class can override the Dispose that can be
     // called to clean up resources and 
     // avoid waiting for the garbage collector to call the destructor. 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected virtual void Dispose(bool disposing)
     {
         // If disposing equals true, dispose of all owned managed resources.
-        if (e)
+        if (disposing)
         {
             foreach (NMEALogRMCItem rmcItem in m_ary_ListRMCItems)
             {

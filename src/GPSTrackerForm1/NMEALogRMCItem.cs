@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Runtime.InteropServices;
 
 class NMEALogRMCItem : IDisposable
 {
@@ -26,7 +24,7 @@ class NMEALogRMCItem : IDisposable
     // Note: your class can override the Dispose that can be
     // called to clean up resources and 
     // avoid waiting for the garbage collector to call the destructor. 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected virtual void Dispose(bool disposing)
     {
     }
 
@@ -42,4 +40,4 @@ class NMEALogRMCItem : IDisposable
         GC.SuppressFinalize(this);
     }
 
-};
+}

@@ -163,7 +163,7 @@ namespace GpsLogger
             this.ResumeLayout(false);
         }
 
-		private void MapBrowser_Load(object value0, System.EventArgs value1)
+		private void MapBrowser_Load(object sender, System.EventArgs e)
 		{
 			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
 
@@ -224,7 +224,7 @@ namespace GpsLogger
 			System.IO.File.WriteAllText(strGoogleMapFileUrl, html.ToString(), System.Text.Encoding.UTF8);
 		}
 
-		private void button1_Click(object value0, System.EventArgs value1)
+		private void button1_Click(object sender, System.EventArgs e)
 		{
 			if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
 			{
@@ -245,7 +245,7 @@ namespace GpsLogger
 			}
         }
 
-		private void MapBrowser_Resize(object value0, System.EventArgs value1)
+		private void MapBrowser_Resize(object sender, System.EventArgs e)
 		{
             System.Drawing.Point webBrowser1_Location = webBrowser1.Location;
 			Point webBrwserLocation;
@@ -265,18 +265,18 @@ namespace GpsLogger
             m_nResizeCount = m_nResizeCount + 1u;
 		}
 
-        private void webBrowser1_LocationChanged(object value0, System.EventArgs value1)
+        private void webBrowser1_LocationChanged(object sender, System.EventArgs e)
 		{
 		}
 
-		private void button2_Click(object value0, System.EventArgs value1)
+		private void button2_Click(object sender, System.EventArgs e)
 		{
 			this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
 			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
             this.webBrowser1.Navigate(uri);
 		}
 
-		private void MapBrowser_FormClosing(object value0, System.Windows.Forms.FormClosingEventArgs value1)
+		private void MapBrowser_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
             this.timer1.Enabled = false;
 			ArrayList gpsgoogleMapBitmaps = this.m_ary_ListPicsOfGPSGoogleMap;
@@ -294,7 +294,7 @@ namespace GpsLogger
 			}
 		}
 
-		private void timer1_Tick(object value0, System.EventArgs value1)
+		private void timer1_Tick(object sender, System.EventArgs e)
 		{
 			uint mResizeCount = this.m_nResizeCount;
 			if (mResizeCount > 0u)
@@ -327,7 +327,7 @@ namespace GpsLogger
 
 		// ---------------- button4  ------------------------------------------
 
-		private void button4_Click(object value0, System.EventArgs value1)
+		private void button4_Click(object sender, System.EventArgs e)
 		{
             if (this.photoRatio == 0u)
 			{
@@ -348,7 +348,7 @@ namespace GpsLogger
             this.webBrowser1.Navigate(uri);
 		}
 
-		private void button3_Click(object value0, System.EventArgs value1)
+		private void button3_Click(object sender, System.EventArgs e)
 		{
             if (this.photoRatio == 4u)
 			{

@@ -168,11 +168,9 @@ namespace GpsLogger
 			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
 
             this.webBrowser1.Navigate(uri);
-			System.Drawing.Point point = this.webBrowser1.Location;
-			this.webBrwserLocation = point;
+			this.webBrwserLocation = this.webBrowser1.Location;
 
-			int tmpptR = (int)this.photoRatio - 2;
-			this.textBox3.Text = tmpptR.ToString();
+			this.textBox3.Text = ((int)this.photoRatio - 2).ToString();
 
 			this.m_nResizeCount = 0u;
 			this.m_nPrevResizeCount = 0u;
@@ -232,14 +230,12 @@ namespace GpsLogger
 				if (fileName != "")
 				{
                     System.Windows.Forms.Application.DoEvents();
-					Bitmap bitmap = new Bitmap(this.webBrowser1.Width - 41, this.webBrowser1.Height - 40, PixelFormat.Format32bppArgb);
-                    this.bmpScreenshot = bitmap;
-                    this.gfxScreenshot = Graphics.FromImage(bitmap);
-                    Rectangle obj = new Rectangle(12, 17, this.webBrowser1.Width - 41, this.webBrowser1.Height - 40);
+                    this.bmpScreenshot = new Bitmap(this.webBrowser1.Width - 41, this.webBrowser1.Height - 40, PixelFormat.Format32bppArgb);
+                    this.gfxScreenshot = Graphics.FromImage(this.bmpScreenshot);
+                    Rectangle mapRect = new Rectangle(12, 17, this.webBrowser1.Width - 41, this.webBrowser1.Height - 40);
 
-                    Rectangle source_rect = this.webBrowser1.RectangleToScreen(obj);
-					Size size = source_rect.Size;
-                    this.gfxScreenshot.CopyFromScreen(source_rect.X, source_rect.Y, 0, 0, size, CopyPixelOperation.SourceCopy);
+                    Rectangle source_rect = this.webBrowser1.RectangleToScreen(mapRect);
+                    this.gfxScreenshot.CopyFromScreen(source_rect.X, source_rect.Y, 0, 0, source_rect.Size, CopyPixelOperation.SourceCopy);
 					this.bmpScreenshot.Save(fileName, ImageFormat.Jpeg);
 				}
 			}
@@ -247,14 +243,10 @@ namespace GpsLogger
 
 		private void MapBrowser_Resize(object sender, System.EventArgs e)
 		{
-            System.Drawing.Point webBrowser1_Location = webBrowser1.Location;
-			Point webBrwserLocation;
-			int andiffY, heightX;
-			webBrwserLocation = this.webBrwserLocation;
-			andiffY = webBrowser1_Location.Y - webBrwserLocation.Y;
-			heightX = this.webBrowser1.Height + andiffY;
+			int diffY = this.webBrowser1.Location.Y - this.webBrwserLocation.Y;
+			int height = this.webBrowser1.Height + diffY;
 			this.webBrowser1.Location = this.webBrwserLocation;
-			this.webBrowser1.Height = heightX;
+			this.webBrowser1.Height = height;
 
             this.webBrowserWidth = (uint)(webBrowser1.Width - 41);
             this.webBrowserHeigh = (uint)(webBrowser1.Height - 40);
@@ -279,43 +271,35 @@ namespace GpsLogger
 		private void MapBrowser_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
             this.timer1.Enabled = false;
-			ArrayList gpsgoogleMapBitmaps = this.m_ary_ListPicsOfGPSGoogleMap;
-			if (gpsgoogleMapBitmaps != null)
+			if (this.m_ary_ListPicsOfGPSGoogleMap != null)
 			{
-				if (gpsgoogleMapBitmaps.Count > 0)
+				while (this.m_ary_ListPicsOfGPSGoogleMap.Count > 0)
 				{
-					do
-					{
-						((this.m_ary_ListPicsOfGPSGoogleMap[0] as GoogleMapPicsItem)).Dispose();
-						this.m_ary_ListPicsOfGPSGoogleMap.RemoveAt(0);
-					}
-					while (this.m_ary_ListPicsOfGPSGoogleMap.Count > 0);
+					(this.m_ary_ListPicsOfGPSGoogleMap[0] as GoogleMapPicsItem).Dispose();
+					this.m_ary_ListPicsOfGPSGoogleMap.RemoveAt(0);
 				}
 			}
 		}
 
 		private void timer1_Tick(object sender, System.EventArgs e)
 		{
-			uint mResizeCount = this.m_nResizeCount;
-			if (mResizeCount > 0u)
+			if (this.m_nResizeCount > 0u)
 			{
-				if (this.m_nPrevResizeCount != mResizeCount)
+				if (this.m_nPrevResizeCount != this.m_nResizeCount)
 				{
-					this.m_nPrevResizeCount = mResizeCount;
+					this.m_nPrevResizeCount = this.m_nResizeCount;
 					this.m_nTimerOfCheckResize = 0u;
 				}
 				else
 				{
-					uint tResizeCount = this.m_nTimerOfCheckResize + 1u;
-                    this.m_nTimerOfCheckResize = tResizeCount;
-					if (tResizeCount > 8u)
+                    this.m_nTimerOfCheckResize++;
+					if (this.m_nTimerOfCheckResize > 8u)
 					{
                         this.m_nResizeCount = 0u;
                         this.m_nPrevResizeCount = 0u;
                         this.m_nTimerOfCheckResize = 0u;
                         timer1.Enabled = false;
-						string text = webBrowser1.Document.InvokeScript("myGetPicNum").ToString();
-                        this.m_CurPicCNum = Convert.ToInt32(text);
+						this.m_CurPicCNum = Convert.ToInt32(webBrowser1.Document.InvokeScript("myGetPicNum").ToString());
 						this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
 						System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
 
@@ -333,16 +317,13 @@ namespace GpsLogger
 			{
                 this.button3.Enabled = true;
 			}
-            uint pptr = this.photoRatio + 1u;
-            this.photoRatio = pptr;
-            if (pptr >= 4u)
+            this.photoRatio++;
+            if (this.photoRatio >= 4u)
 			{
                 this.button4.Enabled = false;
 			}
-            int tmpptR = (int)this.photoRatio - 2;
-            this.textBox3.Text = tmpptR.ToString();
-			string text = webBrowser1.Document.InvokeScript("myGetPicNum").ToString();
-            this.m_CurPicCNum = Convert.ToInt32(text);
+            this.textBox3.Text = ((int)this.photoRatio - 2).ToString();
+			this.m_CurPicCNum = Convert.ToInt32(webBrowser1.Document.InvokeScript("myGetPicNum").ToString());
 			this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
 			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
             this.webBrowser1.Navigate(uri);
@@ -354,16 +335,13 @@ namespace GpsLogger
 			{
                 this.button4.Enabled = true;
 			}
-            uint pptr = this.photoRatio - 1u;
-            this.photoRatio = pptr;
-            if (pptr <= 0u)
+            this.photoRatio--;
+            if (this.photoRatio <= 0u)
 			{
                 this.button3.Enabled = false;
 			}
-            int tmpptR = (int)this.photoRatio - 2;
-            this.textBox3.Text = tmpptR.ToString();
-            string text = webBrowser1.Document.InvokeScript("myGetPicNum").ToString();
-            this.m_CurPicCNum = Convert.ToInt32(text);
+            this.textBox3.Text = ((int)this.photoRatio - 2).ToString();
+            this.m_CurPicCNum = Convert.ToInt32(webBrowser1.Document.InvokeScript("myGetPicNum").ToString());
 			this.CreateGoogleMapFileFromList(this.m_strGoogleMapFileUrl);
 			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
             this.webBrowser1.Navigate(uri);
@@ -371,10 +349,9 @@ namespace GpsLogger
 
 		private void DisposeComponents()
 		{
-			System.ComponentModel.IContainer container = this.components;
-			if (container != null)
+			if (this.components != null)
 			{
-				container.Dispose();
+				this.components.Dispose();
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace GpsLogger
         private System.Windows.Forms.Timer timer1;
         public System.Collections.ArrayList m_ary_ListPicsOfGPSGoogleMap;
         public uint webBrowserWidth;
-        public uint webBrowserHeigh;
+        public uint webBrowserHeight;
         public uint photoRatio;
         public uint photoWidth;
         public uint photoHeight;
@@ -22,7 +22,7 @@ namespace GpsLogger
         private System.Windows.Forms.Button button4;
         private System.Windows.Forms.TextBox textBox3;
         public uint m_nTimerOfCheckResize;
-        private System.Drawing.Point webBrwserLocation;
+        private System.Drawing.Point webBrowserLocation;
         private System.Drawing.Bitmap bmpScreenshot;
         private System.Drawing.Graphics gfxScreenshot;
         private System.Windows.Forms.Button button1;
@@ -168,7 +168,7 @@ namespace GpsLogger
 			System.Uri uri = new System.Uri(this.m_strGoogleMapFileUrl);
 
             this.webBrowser1.Navigate(uri);
-			this.webBrwserLocation = this.webBrowser1.Location;
+			this.webBrowserLocation = this.webBrowser1.Location;
 
 			this.textBox3.Text = ((int)this.photoRatio - 2).ToString();
 
@@ -218,7 +218,7 @@ namespace GpsLogger
 			html.AppendLine("  if (pics.length > 0) { map.fitBounds(bounds); }");
 			html.AppendLine("  if (picNum >= 0 && picNum < pics.length) { openPic(picNum); }\n}\n</script></head>");
 			html.AppendLine("<body onload=\"initialize()\">");
-			html.AppendLine("<div id=\"map\" style=\"width:" + this.webBrowserWidth + "px; height:" + this.webBrowserHeigh + "px\"></div>\n</body></html>");
+			html.AppendLine("<div id=\"map\" style=\"width:" + this.webBrowserWidth + "px; height:" + this.webBrowserHeight + "px\"></div>\n</body></html>");
 			System.IO.File.WriteAllText(strGoogleMapFileUrl, html.ToString(), System.Text.Encoding.UTF8);
 		}
 
@@ -243,13 +243,13 @@ namespace GpsLogger
 
 		private void MapBrowser_Resize(object sender, System.EventArgs e)
 		{
-			int diffY = this.webBrowser1.Location.Y - this.webBrwserLocation.Y;
+			int diffY = this.webBrowser1.Location.Y - this.webBrowserLocation.Y;
 			int height = this.webBrowser1.Height + diffY;
-			this.webBrowser1.Location = this.webBrwserLocation;
+			this.webBrowser1.Location = this.webBrowserLocation;
 			this.webBrowser1.Height = height;
 
             this.webBrowserWidth = (uint)(webBrowser1.Width - 41);
-            this.webBrowserHeigh = (uint)(webBrowser1.Height - 40);
+            this.webBrowserHeight = (uint)(webBrowser1.Height - 40);
             if (this.m_nResizeCount == 0u)
 			{
                 timer1.Enabled = true;
@@ -359,7 +359,7 @@ namespace GpsLogger
 		{
             this.InitializeComponent();
 			this.webBrowserWidth = (uint)(this.webBrowser1.Width - 41);
-			this.webBrowserHeigh = (uint)(this.webBrowser1.Height - 40);
+			this.webBrowserHeight = (uint)(this.webBrowser1.Height - 40);
             this.photoRatio = 2u;
 			this.photoWidth = 400u;
 			this.photoHeight = 300u;

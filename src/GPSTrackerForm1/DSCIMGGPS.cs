@@ -53,12 +53,10 @@ class DSCIMGGPS : IDisposable
     // make sure the Dispose method calls their Dispose methods.
     private void ReleaseImages()
     {
-        Image statImage = m_imgSourceImage;
-        if (statImage != null)
-        { ((IDisposable)statImage).Dispose(); m_imgSourceImage = null; }
-        statImage = m_imgSourceThumbnailImage;
-        if (statImage != null)
-        { ((IDisposable)statImage).Dispose(); m_imgSourceThumbnailImage = null; }
+        if (m_imgSourceImage != null)
+        { m_imgSourceImage.Dispose(); m_imgSourceImage = null; }
+        if (m_imgSourceThumbnailImage != null)
+        { m_imgSourceThumbnailImage.Dispose(); m_imgSourceThumbnailImage = null; }
     }
     // Note: your class can override the Dispose that can be
     // called to clean up resources and 
@@ -128,7 +126,7 @@ class DSCIMGGPS : IDisposable
         }
         finally
         {
-            ((IDisposable)tmpImage).Dispose();
+            tmpImage.Dispose();
         }
         return true;
     }
@@ -376,9 +374,7 @@ class DSCIMGGPS : IDisposable
             byte[] bmem = new Byte[24];
             PropertyItem propItem;
 
-            Image tmpImage = Image.FromFile(m_strDSCIMGFIlename);
-
-            m_imgSourceImage = tmpImage;
+            m_imgSourceImage = Image.FromFile(m_strDSCIMGFIlename);
 
             propItem = m_imgSourceImage.GetPropertyItem(36867);       // for 依原始影像 tag=36867 as DateTime .
             propItem.Id = 0;
@@ -523,12 +519,12 @@ class DSCIMGGPS : IDisposable
             try
             {
                 m_imgSourceImage.Save(strFileName);
-                ((IDisposable)m_imgSourceImage).Dispose();
+                m_imgSourceImage.Dispose();
                 m_imgSourceImage = null;
             }
             catch (Exception)
             {
-                ((IDisposable)m_imgSourceImage).Dispose();
+                m_imgSourceImage.Dispose();
                 m_imgSourceImage = null;
                 return false;
             }

@@ -34,6 +34,21 @@ static class Fixture
         return "$GPRMC," + utc.ToString("HHmmss") + ".000,A," + position + ",0.0,0.0," + utc.ToString("ddMMyy") + ",,,A*00";
     }
 
+    // Runs the checks in a culture with a decimal comma: the map page needs a decimal point in any culture.
+    public static void InGermanCulture(Action checks)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            checks();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     public static string Log(string dir, params string[] lines)
     {
         string path = Path.Combine(dir, "log.nmea");
@@ -99,17 +114,11 @@ public class DSCIMGGPSTests
         Assert.True(english.hasGPSTag());
         Assert.Equal("N 25 deg. 2 min. 34.5 sec. ", english.get_ExifGpsLatitude());
         Assert.Equal("E 121 deg. 33 min. 52.2 sec. ", english.get_ExifGpsLongitude());
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");  // the map page needs a decimal point in any culture
-        try
+        Fixture.InGermanCulture(() =>
         {
             Assert.Equal("25.042917", english.get_DwExifGPS_Latitude());
             Assert.Equal("121.5645", english.get_DwExifGPS_Longitude());
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
+        });
         english.Dispose();
 
         DSCIMGGPS chinese = new DSCIMGGPS();
@@ -140,17 +149,11 @@ public class DSCIMGGPSTests
         Assert.Equal(Fixture.PhotoUtc.AddSeconds(-1).ToString("yyyy'/'MM'/'dd HH':'mm':'ss"), dscImg.get_strRMCDateTime());
         Assert.Equal("S 25 deg. 3 min. 12 sec. ", dscImg.get_strRMCLatitude());
         Assert.Equal("W 70 deg. 39 min. 3 sec. ", dscImg.get_strRMCLongitude());
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        Fixture.InGermanCulture(() =>
         {
             Assert.Equal("-25.053333", dscImg.get_DwRMCLatitude());
             Assert.Equal("-70.650833", dscImg.get_DwRMCLongitude());
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
+        });
 
         string copy = Path.Combine(dir, "photo_GPS.jpg");
         Assert.True(dscImg.SaveAs(copy));
